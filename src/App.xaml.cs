@@ -17,14 +17,12 @@ using System.Windows.Markup;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using VideoTrimmerEngine;
 using VideoTrimmer.Resources;
 using System.Windows.Resources;
 using Microsoft.Phone.Info;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Media;
-using VideoTrimmerWindowsPRTComponent;
 using VideoTrimmer.Views;
 using Microsoft.Phone;
 using Microsoft.Phone.Tasks;
@@ -54,7 +52,7 @@ namespace VideoTrimmer
         public  string currentScreen = "MainPage";     // keeps the current screen of the application, name can be any string depending on how developer defines it.
                                         //This screen name will be notified to Nokia Engagement Service backend.
         private bool _resumePlaybackWhenAppClosed { get; set; }
-        public ParsingStatus ParsingStatus { get; set; }
+        public VideoTrimmerEngine.ParsingStatus ParsingStatus { get; set; }
 
         /// <summary>
         /// Provides easy access to the root frame of the Phone Application.

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using System.Threading;
 using System.Windows.Controls;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Media.Capture;
 using System.IO.IsolatedStorage;
 
 namespace VideoTrimmer

@@ -12,7 +12,6 @@ using System.IO;
 using Microsoft.Xna.Framework.Media;
 using Windows.Storage;
 using System.Windows.Threading;
-using VideoTrimmer.Utils;
 using VideoTrimmer.UserControls;
 using System.Windows.Shapes;
 using VideoTrimmer.Components.VideoItem;

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using VideoTrimmer.Models;
-using Microsoft.Phone.Storage;
 using Windows.Storage;
-using VideoTrimmer.Utils;
 
 namespace VideoTrimmer.Services
 {

@@ -26,7 +26,7 @@ namespace VideoTrimmer.ViewModels
                         from video in videos
                        orderby video.TimeStamp
                        group video by video.TimeStamp.ToString("y") into videosByMonth
-                       select new KeyedList<string, Video>(videosByMonth);
+                       select new KeyedList<string, Video>(videosByMonth.Key, videosByMonth);
 
                 return new List<KeyedList<string, Video>>(groupedVideos);
             }

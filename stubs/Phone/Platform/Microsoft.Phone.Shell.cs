@@ -1,0 +1,215 @@
+/*
+ * Stand-in for Microsoft.Phone.Shell (Windows Phone shell): the primary tile (its title kept in
+ * PHONE_ROOT/tiles/primary.txt), the application lifetime events that the host raises, and the
+ * application bar with its icon buttons.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using PhoneStandIn;
+
+namespace Microsoft.Phone.Shell
+{
+    public abstract class ShellTileData
+    {
+        public string Title { get; set; }
+    }
+
+    public class FlipTileData : ShellTileData
+    {
+    }
+
+    public sealed class ShellTile
+    {
+        private ShellTile()
+        {
+        }
+
+        /// <summary>The app's tiles: the primary tile only.</summary>
+        public static IEnumerable<ShellTile> ActiveTiles
+        {
+            get { return new[] { new ShellTile() }; }
+        }
+
+        /// <summary>The persisted title; empty when none was set.</summary>
+        internal string Title
+        {
+            get
+            {
+                string file = TitleFile();
+                return File.Exists(file) ? File.ReadAllText(file, Encoding.UTF8) : string.Empty;
+            }
+        }
+
+        public void Update(ShellTileData data)
+        {
+            if (data == null)
+            {
+                throw new ArgumentNullException("data");
+            }
+            if (data.Title != null)
+            {
+                Device.Folder("tiles");
+                File.WriteAllText(TitleFile(), data.Title, new UTF8Encoding(false));
+                Device.Report("tile title " + data.Title);
+            }
+        }
+
+        private static string TitleFile()
+        {
+            return Path.Combine(Device.Root, "tiles", "primary.txt");
+        }
+    }
+
+    public enum IdleDetectionMode
+    {
+        Enabled,
+        Disabled
+    }
+
+    public class LaunchingEventArgs : EventArgs
+    {
+    }
+
+    public class ActivatedEventArgs : EventArgs
+    {
+        internal ActivatedEventArgs(bool isApplicationInstancePreserved)
+        {
+            IsApplicationInstancePreserved = isApplicationInstancePreserved;
+        }
+
+        public bool IsApplicationInstancePreserved { get; private set; }
+    }
+
+    public class DeactivatedEventArgs : EventArgs
+    {
+    }
+
+    public class ClosingEventArgs : EventArgs
+    {
+    }
+
+    public class PhoneApplicationService
+    {
+        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
+
+        public PhoneApplicationService()
+        {
+            UserIdleDetectionMode = IdleDetectionMode.Enabled;
+            Current = this;
+        }
+
+        public static PhoneApplicationService Current { get; private set; }
+
+        public IdleDetectionMode UserIdleDetectionMode { get; set; }
+
+        public IDictionary<string, object> State
+        {
+            get { return _state; }
+        }
+
+        public event EventHandler<LaunchingEventArgs> Launching;
+
+        public event EventHandler<ActivatedEventArgs> Activated;
+
+        public event EventHandler<DeactivatedEventArgs> Deactivated;
+
+        public event EventHandler<ClosingEventArgs> Closing;
+
+        /// <summary>A new launch: the user's music is read again from PHONE_MUSIC, then Launching.</summary>
+        internal void RaiseLaunching()
+        {
+            Microsoft.Xna.Framework.Media.MediaPlayer.Reset();
+            EventHandler<LaunchingEventArgs> handler = Launching;
+            if (handler != null)
+            {
+                handler(this, new LaunchingEventArgs());
+            }
+        }
+
+        /// <summary>Back to the app from the background; the instance was kept.</summary>
+        internal void RaiseActivated()
+        {
+            EventHandler<ActivatedEventArgs> handler = Activated;
+            if (handler != null)
+            {
+                handler(this, new ActivatedEventArgs(true));
+            }
+        }
+
+        internal void RaiseDeactivated()
+        {
+            EventHandler<DeactivatedEventArgs> handler = Deactivated;
+            if (handler != null)
+            {
+                handler(this, new DeactivatedEventArgs());
+            }
+        }
+
+        internal void RaiseClosing()
+        {
+            EventHandler<ClosingEventArgs> handler = Closing;
+            if (handler != null)
+            {
+                handler(this, new ClosingEventArgs());
+            }
+        }
+    }
+
+    public interface IApplicationBar
+    {
+        IList Buttons { get; }
+
+        bool IsMenuEnabled { get; set; }
+
+        bool IsVisible { get; set; }
+    }
+
+    public class ApplicationBar : IApplicationBar
+    {
+        private readonly ArrayList _buttons = new ArrayList();
+
+        public ApplicationBar()
+        {
+            IsMenuEnabled = true;
+            IsVisible = true;
+        }
+
+        public IList Buttons
+        {
+            get { return _buttons; }
+        }
+
+        public bool IsMenuEnabled { get; set; }
+
+        public bool IsVisible { get; set; }
+    }
+
+    public class ApplicationBarIconButton
+    {
+        public ApplicationBarIconButton()
+        {
+            IsEnabled = true;
+        }
+
+        public string Text { get; set; }
+
+        public Uri IconUri { get; set; }
+
+        public bool IsEnabled { get; set; }
+
+        public event EventHandler Click;
+
+        /// <summary>The user taps the button; a disabled button does nothing.</summary>
+        internal void PerformClick()
+        {
+            EventHandler handler = Click;
+            if (IsEnabled && handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+    }
+}

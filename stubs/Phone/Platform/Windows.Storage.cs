@@ -1,0 +1,170 @@
+/*
+ * Stand-in for Windows.Storage (WinRT storage on the phone): the known picture folders under
+ * PHONE_ROOT, the files in them, and video thumbnails made by ffmpeg.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using IOPath = System.IO.Path;
+using System.Linq;
+using System.Threading.Tasks;
+using PhoneStandIn;
+using Windows.Storage.FileProperties;
+
+namespace Windows.Storage
+{
+    public static class KnownFolders
+    {
+        /// <summary>PHONE_ROOT/Pictures/Camera Roll.</summary>
+        public static StorageFolder CameraRoll
+        {
+            get { return new StorageFolder(Device.Folder("Pictures", "Camera Roll")); }
+        }
+
+        /// <summary>PHONE_ROOT/Pictures/Saved Pictures.</summary>
+        public static StorageFolder SavedPictures
+        {
+            get { return new StorageFolder(Device.Folder("Pictures", "Saved Pictures")); }
+        }
+
+        /// <summary>PHONE_ROOT/Pictures.</summary>
+        public static StorageFolder PicturesLibrary
+        {
+            get { return new StorageFolder(Device.Folder("Pictures")); }
+        }
+    }
+
+    public sealed class StorageFolder
+    {
+        private readonly string _path;
+
+        internal StorageFolder(string path)
+        {
+            _path = IOPath.GetFullPath(path);
+        }
+
+        public string Name
+        {
+            get { return IOPath.GetFileName(_path.TrimEnd(IOPath.DirectorySeparatorChar)); }
+        }
+
+        public string Path
+        {
+            get { return _path; }
+        }
+
+        /// <summary>The files directly in the folder, by name.</summary>
+        public Task<IReadOnlyList<StorageFile>> GetFilesAsync()
+        {
+            IReadOnlyList<StorageFile> files = Directory.GetFiles(_path)
+                .OrderBy(file => file, StringComparer.Ordinal)
+                .Select(file => new StorageFile(file))
+                .ToList();
+            return Task.FromResult(files);
+        }
+    }
+
+    public sealed class StorageFile
+    {
+        private readonly string _path;
+
+        internal StorageFile(string path)
+        {
+            _path = IOPath.GetFullPath(path);
+        }
+
+        public string Name
+        {
+            get { return IOPath.GetFileName(_path); }
+        }
+
+        public string Path
+        {
+            get { return _path; }
+        }
+
+        /// <summary>The extension with its dot, e.g. ".mp4".</summary>
+        public string FileType
+        {
+            get { return IOPath.GetExtension(_path); }
+        }
+
+        /// <summary>The file's last-write time.</summary>
+        public DateTimeOffset DateCreated
+        {
+            get { return new DateTimeOffset(File.GetLastWriteTime(_path)); }
+        }
+
+        public static Task<StorageFile> GetFileFromPathAsync(string path)
+        {
+            if (path == null)
+            {
+                return Task.FromException<StorageFile>(new ArgumentNullException("path"));
+            }
+            if (!File.Exists(path))
+            {
+                return Task.FromException<StorageFile>(new FileNotFoundException("The file was not found.", path));
+            }
+            return Task.FromResult(new StorageFile(path));
+        }
+
+        /// <summary>A frame from the start of the video as PNG, scaled to fit the mode's size.</summary>
+        public Task<StorageItemThumbnail> GetThumbnailAsync(ThumbnailMode mode)
+        {
+            int size = ThumbnailSize(mode);
+            string path = _path;
+            return Task.Run(() => new StorageItemThumbnail(FirstFrame(path, size)));
+        }
+
+        private static int ThumbnailSize(ThumbnailMode mode)
+        {
+            switch (mode)
+            {
+                case ThumbnailMode.SingleItem:
+                    return 800;
+                case ThumbnailMode.VideosView:
+                case ThumbnailMode.PicturesView:
+                    return 400;
+                default:
+                    return 200;
+            }
+        }
+
+        /// <summary>
+        /// Runs ffmpeg for the first frame, its longer side brought down to at most size (never up),
+        /// the aspect ratio kept; returns the PNG bytes.
+        /// </summary>
+        private static byte[] FirstFrame(string path, int size)
+        {
+            if (!File.Exists(path))
+            {
+                throw new FileNotFoundException("The file was not found.", path);
+            }
+            string scale = "scale='if(gte(iw,ih),min(iw," + size + "),-1)':'if(gte(iw,ih),-1,min(ih," + size + "))'";
+            var start = new ProcessStartInfo("ffmpeg")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            foreach (string argument in new[] { "-v", "error", "-nostdin", "-i", path, "-an", "-frames:v", "1",
+                "-vf", scale, "-f", "image2pipe", "-c:v", "png", "pipe:1" })
+            {
+                start.ArgumentList.Add(argument);
+            }
+            using (Process process = Process.Start(start))
+            {
+                Task<string> error = process.StandardError.ReadToEndAsync();
+                var png = new MemoryStream();
+                process.StandardOutput.BaseStream.CopyTo(png);
+                process.WaitForExit();
+                if (process.ExitCode != 0 || png.Length == 0)
+                {
+                    throw new IOException("No thumbnail could be made for " + path + ": " + error.Result.Trim());
+                }
+                return png.ToArray();
+            }
+        }
+    }
+}
