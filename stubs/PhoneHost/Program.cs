@@ -13,6 +13,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using System.Xml.Linq;
@@ -265,8 +266,14 @@ namespace PhoneHost
                 var text = child as TextBlock;
                 string detail = text != null ? "\"" + text.Text + "\""
                     : child is Image ? "" + ((Image)child).Source
-                    : child is MediaElement || child is ProgressBar ? child.ToString()
+                    : child is MediaElement || child is ProgressBar || child is LongListSelector ? child.ToString()
                     : null;
+                double turn = child.RenderTransform is RotateTransform ? ((RotateTransform)child.RenderTransform).Angle
+                    : child.RenderTransform is CompositeTransform ? ((CompositeTransform)child.RenderTransform).Rotation : 0;
+                if (turn != 0)
+                {
+                    detail = (detail == null ? "" : detail + " ") + "turned " + turn;
+                }
                 if (!string.IsNullOrEmpty(framework.Name) || (text != null && text.Text.Length > 0))
                 {
                     Console.WriteLine(new string(' ', 2 * depth) + framework.Name + (detail == null ? "" : (framework.Name == null ? "" : ": ") + detail));

@@ -71,6 +71,11 @@ namespace Microsoft.Phone.Controls
             ScrolledTo = item;
         }
 
+        public override string ToString()
+        {
+            return ItemsSource == null ? "no items" : ItemsSource.Count + " items, at item " + (ItemsSource.IndexOf(ScrolledTo) + 1);
+        }
+
         private void Realize()
         {
             _realized.Clear();

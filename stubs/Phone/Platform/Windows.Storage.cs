@@ -132,8 +132,8 @@ namespace Windows.Storage
         }
 
         /// <summary>
-        /// Runs ffmpeg for the first frame, its longer side brought down to at most size (never up),
-        /// the aspect ratio kept; returns the PNG bytes.
+        /// The first frame, its longer side brought down to at most size (never up), the aspect ratio
+        /// kept, as PNG; a blank square, as the phone shows, when the file holds no video ffmpeg can read.
         /// </summary>
         private static byte[] FirstFrame(string path, int size)
         {
@@ -142,14 +142,19 @@ namespace Windows.Storage
                 throw new FileNotFoundException("The file was not found.", path);
             }
             string scale = "scale='if(gte(iw,ih),min(iw," + size + "),-1)':'if(gte(iw,ih),-1,min(ih," + size + "))'";
+            return Png("-i", path, "-an", "-vf", scale) ?? Png("-f", "lavfi", "-i", "color=c=gray:s=" + size + "x" + size);
+        }
+
+        /// <summary>One frame of ffmpeg's input as PNG bytes, or null when ffmpeg fails.</summary>
+        private static byte[] Png(params string[] input)
+        {
             var start = new ProcessStartInfo("ffmpeg")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false
             };
-            foreach (string argument in new[] { "-v", "error", "-nostdin", "-i", path, "-an", "-frames:v", "1",
-                "-vf", scale, "-f", "image2pipe", "-c:v", "png", "pipe:1" })
+            foreach (string argument in new[] { "-v", "error", "-nostdin" }.Concat(input).Concat(new[] { "-frames:v", "1", "-f", "image2pipe", "-c:v", "png", "pipe:1" }))
             {
                 start.ArgumentList.Add(argument);
             }
@@ -159,11 +164,7 @@ namespace Windows.Storage
                 var png = new MemoryStream();
                 process.StandardOutput.BaseStream.CopyTo(png);
                 process.WaitForExit();
-                if (process.ExitCode != 0 || png.Length == 0)
-                {
-                    throw new IOException("No thumbnail could be made for " + path + ": " + error.Result.Trim());
-                }
-                return png.ToArray();
+                return process.ExitCode != 0 || png.Length == 0 ? null : png.ToArray();
             }
         }
     }

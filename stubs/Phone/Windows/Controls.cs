@@ -197,6 +197,11 @@ namespace System.Windows.Controls
         public double Maximum { get { return Get(100.0); } set { Set(value); } }
         public double Value { get { return Get<double>(); } set { Set(value); } }
         public bool IsIndeterminate { get { return Get<bool>(); } set { Set(value); } }
+
+        public override string ToString()
+        {
+            return IsIndeterminate ? "progress busy" : "progress " + Value;
+        }
     }
 
     public sealed class ScrollViewer : ContentControl

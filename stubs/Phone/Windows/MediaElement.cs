@@ -136,7 +136,7 @@ namespace System.Windows.Controls
                 NaturalDuration = new Duration(TimeSpan.FromSeconds(Invariant.Number(facts[2])));
                 ChangeState(MediaElementState.Stopped);
                 Raise("MediaOpened", new RoutedEventArgs { OriginalSource = this });
-                if (AutoPlay && generation == _generation)
+                if (AutoPlay && generation == _generation && CurrentState == MediaElementState.Stopped)
                 {
                     Play();
                 }

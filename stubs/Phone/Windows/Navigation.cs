@@ -208,16 +208,10 @@ namespace Microsoft.Phone.Controls
         internal void BackKeyPress(CancelEventArgs e) { OnBackKeyPress(e); }
         internal void OrientationChange(OrientationChangedEventArgs e) { OnOrientationChanged(e); }
 
-        /// <summary>Where the page stands with the device held so: the device's way when the page supports it.</summary>
-        internal PageOrientation OrientationFor(PageOrientation device)
+        /// <summary>Whether the page turns to stand as the device is held.</summary>
+        internal bool Supports(PageOrientation device)
         {
-            bool landscape = (device & PageOrientation.Landscape) != 0;
-            bool supported = ((int)SupportedOrientations & (landscape ? 2 : 1)) != 0;
-            if (supported)
-            {
-                return device;
-            }
-            return SupportedOrientations == SupportedPageOrientation.Landscape ? PageOrientation.LandscapeLeft : PageOrientation.PortraitUp;
+            return ((int)SupportedOrientations & ((device & PageOrientation.Landscape) != 0 ? 2 : 1)) != 0;
         }
     }
 
@@ -328,9 +322,9 @@ namespace Microsoft.Phone.Controls
         {
             DeviceOrientation = orientation;
             var page = Content as PhoneApplicationPage;
-            if (page != null && page.OrientationFor(orientation) != page.Orientation)
+            if (page != null && page.Supports(orientation) && orientation != page.Orientation)
             {
-                page.Orientation = page.OrientationFor(orientation);
+                page.Orientation = orientation;
                 page.OrientationChange(new OrientationChangedEventArgs(page.Orientation));
             }
         }
@@ -383,14 +377,15 @@ namespace Microsoft.Phone.Controls
                     _backStack.Add(new JournalEntry(_source, current));
                 }
             }
-            _source = source;
+            _source = mapped;
             PhoneStandIn.Device.Report("navigated " + mode + " " + mapped.OriginalString);
-            Arrive(page, source, mode);
+            Arrive(page, mapped, mode);
         }
 
         private void Arrive(PhoneApplicationPage page, Uri source, NavigationMode mode)
         {
-            page.Orientation = page.OrientationFor(DeviceOrientation);
+            page.Orientation = page.Supports(DeviceOrientation) ? DeviceOrientation
+                : page.SupportedOrientations == SupportedPageOrientation.Landscape ? PageOrientation.LandscapeLeft : PageOrientation.PortraitUp;
             page.NavigationService = new NavigationService(this);
             Content = page;
             var args = new NavigationEventArgs(source, mode, page);
