@@ -14,6 +14,7 @@ namespace VideoTrimmer.Tests
 
         public string CameraRoll(string name)
         {
+            Directory.CreateDirectory(Path.Combine(Root, "Pictures", "Camera Roll"));
             return Path.Combine(Root, "Pictures", "Camera Roll", name);
         }
 
@@ -57,6 +58,18 @@ namespace VideoTrimmer.Tests
         public string Run(params string[] commands)
         {
             return Launch(null, commands);
+        }
+
+        /// <summary>A 10 s video in the Camera Roll; the start page shows it first when it is the newest.</summary>
+        public string Clip(string name = "clip.mp4", DateTime? written = null)
+        {
+            return Samples.Video(CameraRoll(name), 10, false, written);
+        }
+
+        /// <summary>What the host printed after the last "show" command.</summary>
+        public static string LastShow(string output)
+        {
+            return output.Substring(output.LastIndexOf("> show", StringComparison.Ordinal));
         }
     }
 }
