@@ -45,7 +45,7 @@ namespace PhoneHost
             {
                 UiQueue.Attach();
                 Start(args.Length > 0 ? args[0] : "");
-                while (!lines.IsCompleted)
+                while (!lines.IsCompleted && !Application.Current.IsTerminated)
                 {
                     string line;
                     if (!lines.TryTake(out line, 20))
@@ -54,11 +54,15 @@ namespace PhoneHost
                         continue;
                     }
                     Console.WriteLine("> " + line);
-                    if (!Run(line.Trim()) || Application.Current.IsTerminated)
+                    if (!Run(line.Trim()))
                     {
-                        Console.WriteLine(Application.Current.IsTerminated ? "app terminated" : "app closed");
+                        Console.WriteLine("app closed");
                         return 0;
                     }
+                }
+                if (Application.Current.IsTerminated)
+                {
+                    Console.WriteLine("app terminated");
                 }
                 return 0;
             }
