@@ -33,10 +33,10 @@ namespace VideoTrimmer
         public event EventHandler<SavingStatusChangedEventArgs> ProgressPercentage;
 
         /// <summary>Below this charge (percent) no trim is started.</summary>
-        public const int MinimumBatteryPercent = 10;
+        private const int MinimumBatteryPercent = 10;
 
         /// <summary>Added to the input's name (before the extension) to name the trimmed copy.</summary>
-        public const string TrimmedNameSuffix = "_trimmed";
+        private const string TrimmedNameSuffix = "_trimmed";
 
         // ffmpeg's words when a stream's codec has no place in an MP4 file
         private const string _NOT_SUPPORTED_IN_MP4 = "codec not currently supported in container";

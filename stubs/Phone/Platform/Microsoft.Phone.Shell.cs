@@ -7,7 +7,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using PhoneStandIn;
 
 namespace Microsoft.Phone.Shell
@@ -33,33 +32,13 @@ namespace Microsoft.Phone.Shell
             get { return new[] { new ShellTile() }; }
         }
 
-        /// <summary>The persisted title; empty when none was set.</summary>
-        internal string Title
-        {
-            get
-            {
-                string file = TitleFile();
-                return File.Exists(file) ? File.ReadAllText(file, Encoding.UTF8) : string.Empty;
-            }
-        }
-
         public void Update(ShellTileData data)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException("data");
-            }
             if (data.Title != null)
             {
-                Device.Folder("tiles");
-                File.WriteAllText(TitleFile(), data.Title, new UTF8Encoding(false));
+                File.WriteAllText(Path.Combine(Device.Folder("tiles"), "primary.txt"), data.Title);
                 Device.Report("tile title " + data.Title);
             }
-        }
-
-        private static string TitleFile()
-        {
-            return Path.Combine(Device.Root, "tiles", "primary.txt");
         }
     }
 
@@ -118,10 +97,8 @@ namespace Microsoft.Phone.Shell
 
         public event EventHandler<ClosingEventArgs> Closing;
 
-        /// <summary>A new launch: the user's music is read again from PHONE_MUSIC, then Launching.</summary>
         internal void RaiseLaunching()
         {
-            Microsoft.Xna.Framework.Media.MediaPlayer.Reset();
             EventHandler<LaunchingEventArgs> handler = Launching;
             if (handler != null)
             {

@@ -23,10 +23,6 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
-            if (Media == null)
-            {
-                throw new InvalidOperationException("Media is not set.");
-            }
             Device.Report("play " + Media.OriginalString);
         }
     }

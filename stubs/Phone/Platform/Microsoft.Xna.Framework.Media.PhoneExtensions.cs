@@ -12,10 +12,6 @@ namespace Microsoft.Xna.Framework.Media.PhoneExtensions
     {
         public static string GetPathFromToken(this MediaLibrary library, string token)
         {
-            if (library == null)
-            {
-                throw new ArgumentNullException("library");
-            }
             if (string.IsNullOrEmpty(token))
             {
                 throw new ArgumentException("The token is empty.", "token");

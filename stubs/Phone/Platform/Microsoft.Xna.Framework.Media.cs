@@ -15,7 +15,6 @@ namespace Microsoft.Xna.Framework.Media
 
     public static class MediaPlayer
     {
-        private static readonly object _lock = new object();
         private static MediaState? _state;
 
         /// <summary>False while the user's own music (playing or paused) holds the player.</summary>
@@ -28,53 +27,22 @@ namespace Microsoft.Xna.Framework.Media
         {
             get
             {
-                lock (_lock)
+                if (!_state.HasValue)
                 {
-                    if (!_state.HasValue)
-                    {
-                        _state = FromMusic(Device.Music);
-                    }
-                    return _state.Value;
+                    _state = Device.Music == "playing" ? MediaState.Playing : Device.Music == "paused" ? MediaState.Paused : MediaState.Stopped;
                 }
+                return _state.Value;
             }
         }
 
         public static void Resume()
         {
-            lock (_lock)
-            {
-                _state = MediaState.Playing;
-            }
+            _state = MediaState.Playing;
             Device.Report("music resumed");
-        }
-
-        /// <summary>Forgets the state so that it is read again from PHONE_MUSIC (a new launch).</summary>
-        internal static void Reset()
-        {
-            lock (_lock)
-            {
-                _state = null;
-            }
-        }
-
-        private static MediaState FromMusic(string music)
-        {
-            switch ((music ?? "none").Trim().ToLowerInvariant())
-            {
-                case "playing":
-                    return MediaState.Playing;
-                case "paused":
-                    return MediaState.Paused;
-                default:
-                    return MediaState.Stopped;
-            }
         }
     }
 
     public sealed class MediaLibrary
     {
-        public MediaLibrary()
-        {
-        }
     }
 }

@@ -4,7 +4,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using IOPath = System.IO.Path;
 using System.Linq;
@@ -148,24 +147,7 @@ namespace Windows.Storage
         /// <summary>One frame of ffmpeg's input as PNG bytes, or null when ffmpeg fails.</summary>
         private static byte[] Png(params string[] input)
         {
-            var start = new ProcessStartInfo("ffmpeg")
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            };
-            foreach (string argument in new[] { "-v", "error", "-nostdin" }.Concat(input).Concat(new[] { "-frames:v", "1", "-f", "image2pipe", "-c:v", "png", "pipe:1" }))
-            {
-                start.ArgumentList.Add(argument);
-            }
-            using (Process process = Process.Start(start))
-            {
-                Task<string> error = process.StandardError.ReadToEndAsync();
-                var png = new MemoryStream();
-                process.StandardOutput.BaseStream.CopyTo(png);
-                process.WaitForExit();
-                return process.ExitCode != 0 || png.Length == 0 ? null : png.ToArray();
-            }
+            return Programs.Run("ffmpeg", new[] { "-v", "error", "-nostdin" }.Concat(input).Concat(new[] { "-frames:v", "1", "-f", "image2pipe", "-c:v", "png", "pipe:1" }));
         }
     }
 }

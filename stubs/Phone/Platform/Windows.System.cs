@@ -11,10 +11,6 @@ namespace Windows.System
     {
         public static Task<bool> LaunchUriAsync(Uri uri)
         {
-            if (uri == null)
-            {
-                return Task.FromException<bool>(new ArgumentNullException("uri"));
-            }
             Device.Report("launch " + uri.AbsoluteUri);
             return Task.FromResult(true);
         }

@@ -4,7 +4,6 @@
  * clock, and MarkerReached / MediaEnded are raised when it passes a marker / the end.
  */
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
@@ -181,18 +180,9 @@ namespace System.Windows.Controls
         /// <summary>Width, height and duration of the first video stream, or null when ffprobe can't read one.</summary>
         private static string[] Probe(string path)
         {
-            var start = new ProcessStartInfo("ffprobe") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (string argument in new[] { "-v", "error", "-select_streams", "v:0", "-show_entries", "stream=width,height:format=duration", "-of", "default=nw=1:nk=1", path })
-            {
-                start.ArgumentList.Add(argument);
-            }
-            using (Process process = Process.Start(start))
-            {
-                string[] lines = process.StandardOutput.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries);
-                process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return process.ExitCode == 0 && lines.Length == 3 ? lines : null;
-            }
+            byte[] output = PhoneStandIn.Programs.Run("ffprobe", new[] { "-v", "error", "-select_streams", "v:0", "-show_entries", "stream=width,height:format=duration", "-of", "default=nw=1:nk=1", path });
+            string[] lines = output == null ? new string[0] : System.Text.Encoding.UTF8.GetString(output).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            return lines.Length == 3 ? lines : null;
         }
     }
 }
