@@ -30,8 +30,6 @@ namespace Microsoft.Phone.Controls
             get { return _items; }
         }
 
-        public object Title { get; set; }
-
         internal override IEnumerable<UIElement> VisualChildren
         {
             get { return _items; }
@@ -40,7 +38,6 @@ namespace Microsoft.Phone.Controls
 
     public class PivotItem : ContentControl
     {
-        public object Header { get; set; }
     }
 
     /// <summary>Builds one element per item (and a header per group when grouping) from its templates.</summary>

@@ -72,8 +72,6 @@ namespace Microsoft.Phone.Shell
 
     public class PhoneApplicationService
     {
-        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
-
         public PhoneApplicationService()
         {
             UserIdleDetectionMode = IdleDetectionMode.Enabled;
@@ -83,11 +81,6 @@ namespace Microsoft.Phone.Shell
         public static PhoneApplicationService Current { get; private set; }
 
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
-
-        public IDictionary<string, object> State
-        {
-            get { return _state; }
-        }
 
         public event EventHandler<LaunchingEventArgs> Launching;
 
@@ -140,19 +133,11 @@ namespace Microsoft.Phone.Shell
         IList Buttons { get; }
 
         bool IsMenuEnabled { get; set; }
-
-        bool IsVisible { get; set; }
     }
 
     public class ApplicationBar : IApplicationBar
     {
         private readonly ArrayList _buttons = new ArrayList();
-
-        public ApplicationBar()
-        {
-            IsMenuEnabled = true;
-            IsVisible = true;
-        }
 
         public IList Buttons
         {
@@ -160,30 +145,21 @@ namespace Microsoft.Phone.Shell
         }
 
         public bool IsMenuEnabled { get; set; }
-
-        public bool IsVisible { get; set; }
     }
 
     public class ApplicationBarIconButton
     {
-        public ApplicationBarIconButton()
-        {
-            IsEnabled = true;
-        }
-
         public string Text { get; set; }
 
         public Uri IconUri { get; set; }
 
-        public bool IsEnabled { get; set; }
-
         public event EventHandler Click;
 
-        /// <summary>The user taps the button; a disabled button does nothing.</summary>
+        /// <summary>The user taps the button.</summary>
         internal void PerformClick()
         {
             EventHandler handler = Click;
-            if (IsEnabled && handler != null)
+            if (handler != null)
             {
                 handler(this, EventArgs.Empty);
             }

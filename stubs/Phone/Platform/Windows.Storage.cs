@@ -26,12 +26,6 @@ namespace Windows.Storage
         {
             get { return new StorageFolder(Device.Folder("Pictures", "Saved Pictures")); }
         }
-
-        /// <summary>PHONE_ROOT/Pictures.</summary>
-        public static StorageFolder PicturesLibrary
-        {
-            get { return new StorageFolder(Device.Folder("Pictures")); }
-        }
     }
 
     public sealed class StorageFolder
@@ -41,16 +35,6 @@ namespace Windows.Storage
         internal StorageFolder(string path)
         {
             _path = IOPath.GetFullPath(path);
-        }
-
-        public string Name
-        {
-            get { return IOPath.GetFileName(_path.TrimEnd(IOPath.DirectorySeparatorChar)); }
-        }
-
-        public string Path
-        {
-            get { return _path; }
         }
 
         /// <summary>The files directly in the folder, by name.</summary>
@@ -71,11 +55,6 @@ namespace Windows.Storage
         internal StorageFile(string path)
         {
             _path = IOPath.GetFullPath(path);
-        }
-
-        public string Name
-        {
-            get { return IOPath.GetFileName(_path); }
         }
 
         public string Path

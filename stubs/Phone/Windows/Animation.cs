@@ -20,7 +20,6 @@ namespace System.Windows.Media.Animation
 
     public sealed class PowerEase : EasingFunctionBase
     {
-        public double Power { get; set; }
     }
 
     public abstract class Timeline : DependencyObject

@@ -182,7 +182,6 @@ namespace System.Windows.Controls
         public double FontSize { get { return Get<double>(); } set { Set(value); } }
         public FontFamily FontFamily { get { return Get<FontFamily>(); } set { Set(value); } }
         public TextWrapping TextWrapping { get { return Get(TextWrapping.NoWrap); } set { Set(value); } }
-        public TextAlignment TextAlignment { get { return Get<TextAlignment>(); } set { Set(value); } }
     }
 
     public sealed class Image : FrameworkElement

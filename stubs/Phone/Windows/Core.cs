@@ -21,11 +21,6 @@ namespace System.Windows
         /// <summary>The XAML namescope this object was created in.</summary>
         internal Dictionary<string, object> Scope { get; set; }
 
-        public Dispatcher Dispatcher
-        {
-            get { return Deployment.Current.Dispatcher; }
-        }
-
         public object GetValue(DependencyProperty dp)
         {
             object value;
@@ -148,7 +143,6 @@ namespace System.Windows
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum FlowDirection { LeftToRight, RightToLeft }
     public enum TextWrapping { Wrap = 2, NoWrap = 1 }
-    public enum TextAlignment { Center, Left, Right, Justify }
     public enum GridUnitType { Auto, Pixel, Star }
     public enum MessageBoxButton { OK, OKCancel = 1 }
     public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }

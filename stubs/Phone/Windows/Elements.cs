@@ -306,12 +306,11 @@ namespace System.Windows.Markup
 
     public class XmlLanguage
     {
-        public string IetfLanguageTag { get; private set; }
-
+        /// <summary>Throws for a tag that names no culture.</summary>
         public static XmlLanguage GetLanguage(string ietfLanguageTag)
         {
             System.Globalization.CultureInfo.GetCultureInfo(ietfLanguageTag);
-            return new XmlLanguage { IetfLanguageTag = ietfLanguageTag };
+            return new XmlLanguage();
         }
     }
 }

@@ -219,7 +219,6 @@ namespace System.Windows.Shapes
     public abstract class Shape : FrameworkElement
     {
         public Brush Fill { get { return Get<Brush>(); } set { Set(value); } }
-        public Brush Stroke { get { return Get<Brush>(); } set { Set(value); } }
     }
 
     public sealed class Rectangle : Shape

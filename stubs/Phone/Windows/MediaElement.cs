@@ -39,7 +39,6 @@ namespace System.Windows.Controls
         public MediaElementState CurrentState { get { return Get(MediaElementState.Closed); } private set { Set(value); } }
         public Duration NaturalDuration { get { return Get(Duration.Automatic); } private set { Set(value); } }
         public int NaturalVideoHeight { get { return Get<int>(); } private set { Set(value); } }
-        public int NaturalVideoWidth { get { return Get<int>(); } private set { Set(value); } }
 
         public TimelineMarkerCollection Markers
         {
@@ -130,7 +129,6 @@ namespace System.Windows.Controls
                     Raise("MediaFailed", new ExceptionRoutedEventArgs { OriginalSource = this, ErrorException = new InvalidOperationException("AG_E_NETWORK_ERROR") });
                     return;
                 }
-                NaturalVideoWidth = int.Parse(facts[0], CultureInfo.InvariantCulture);
                 NaturalVideoHeight = int.Parse(facts[1], CultureInfo.InvariantCulture);
                 NaturalDuration = new Duration(TimeSpan.FromSeconds(Invariant.Number(facts[2])));
                 ChangeState(MediaElementState.Stopped);

@@ -16,11 +16,6 @@ namespace System.Windows.Threading
         {
             UiQueue.Post(a, 0);
         }
-
-        public bool CheckAccess()
-        {
-            return Thread.CurrentThread == UiQueue.Thread;
-        }
     }
 
     public class DispatcherTimer
