@@ -228,22 +228,14 @@ namespace PhoneHost
             UiQueue.RunDue();
         }
 
-        /// <summary>Lets time pass; the clock skips ahead while nothing runs in the background.</summary>
+        /// <summary>Lets time pass, running what falls due.</summary>
         private static void Wait(double milliseconds)
         {
             double end = UiQueue.Now + milliseconds;
             while (UiQueue.Now < end && !Application.Current.IsTerminated)
             {
                 UiQueue.RunDue();
-                double? next = UiQueue.NextDue;
-                if (UiQueue.Context.Outstanding == 0)
-                {
-                    UiQueue.Skip(Math.Min(next ?? end, end) - UiQueue.Now);
-                }
-                else
-                {
-                    Thread.Sleep(5);
-                }
+                Thread.Sleep(5);
             }
             UiQueue.RunDue();
         }

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the phone's UI thread (System.Windows.Threading): one queue, pumped by the host,
  * serves Deployment.Current.Dispatcher, DispatcherTimer and the UI thread's SynchronizationContext.
- * Its clock runs with real time; the host may skip ahead while nothing runs in the background.
+ * Its clock is real time.
  */
 using System;
 using System.Collections.Generic;
@@ -68,7 +68,6 @@ namespace System.Windows.Threading
         private static readonly object Gate = new object();
         private static readonly SortedDictionary<(double, long), Action> Items = new SortedDictionary<(double, long), Action>();
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
-        private static double _skipped;
         private static long _sequence;
 
         internal static readonly UiContext Context = new UiContext();
@@ -78,7 +77,7 @@ namespace System.Windows.Threading
         /// <summary>Milliseconds on the UI clock.</summary>
         internal static double Now
         {
-            get { return Clock.Elapsed.TotalMilliseconds + _skipped; }
+            get { return Clock.Elapsed.TotalMilliseconds; }
         }
 
         /// <summary>Makes the calling thread the UI thread.</summary>
@@ -96,26 +95,9 @@ namespace System.Windows.Threading
             }
         }
 
-        /// <summary>Due time of the next item, or null when the queue is empty.</summary>
-        internal static double? NextDue
+        /// <summary>Runs every item that is due, including those they post.</summary>
+        internal static void RunDue()
         {
-            get
-            {
-                lock (Gate)
-                {
-                    foreach (var key in Items.Keys)
-                    {
-                        return key.Item1;
-                    }
-                    return null;
-                }
-            }
-        }
-
-        /// <summary>Runs every item that is due, including those they post; returns how many ran.</summary>
-        internal static int RunDue()
-        {
-            int count = 0;
             while (true)
             {
                 Action action = null;
@@ -133,9 +115,8 @@ namespace System.Windows.Threading
                 }
                 if (action == null)
                 {
-                    return count;
+                    return;
                 }
-                count++;
                 try
                 {
                     action();
@@ -146,54 +127,14 @@ namespace System.Windows.Threading
                 }
             }
         }
-
-        /// <summary>Moves the clock ahead without waiting.</summary>
-        internal static void Skip(double milliseconds)
-        {
-            if (milliseconds > 0)
-            {
-                _skipped += milliseconds;
-            }
-        }
     }
 
-    /// <summary>The UI thread's SynchronizationContext; counts the operations still running.</summary>
+    /// <summary>The UI thread's SynchronizationContext.</summary>
     internal sealed class UiContext : SynchronizationContext
     {
-        private int _outstanding;
-
-        internal int Outstanding
-        {
-            get { return Volatile.Read(ref _outstanding); }
-        }
-
         public override void Post(SendOrPostCallback d, object state)
         {
             UiQueue.Post(() => d(state), 0);
-        }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Thread.CurrentThread == UiQueue.Thread)
-            {
-                d(state);
-                return;
-            }
-            using (var done = new ManualResetEventSlim())
-            {
-                UiQueue.Post(() => { d(state); done.Set(); }, 0);
-                done.Wait();
-            }
-        }
-
-        public override void OperationStarted()
-        {
-            Interlocked.Increment(ref _outstanding);
-        }
-
-        public override void OperationCompleted()
-        {
-            Interlocked.Decrement(ref _outstanding);
         }
 
         public override SynchronizationContext CreateCopy()
