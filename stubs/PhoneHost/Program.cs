@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;

@@ -70,9 +70,6 @@ namespace System.Windows.Threading
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         private static long _sequence;
 
-        internal static readonly UiContext Context = new UiContext();
-
-        internal static Thread Thread { get; private set; }
 
         /// <summary>Milliseconds on the UI clock.</summary>
         internal static double Now
@@ -83,8 +80,7 @@ namespace System.Windows.Threading
         /// <summary>Makes the calling thread the UI thread.</summary>
         internal static void Attach()
         {
-            Thread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(Context);
+            SynchronizationContext.SetSynchronizationContext(new UiContext());
         }
 
         internal static void Post(Action action, double delayMilliseconds)
