@@ -47,8 +47,8 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             string clip = phone.Clip();
 
-            string output = phone.Run("wait 1000", "tap VideoOverlay", "wait 1000", "tap PlayButton", "tap ForwardButton", "tap ForwardButton",
-                "drag EndPointTouchArea 428", "wait 500", "suspend", "wait 3000", "resume", "wait 1000", "show", "quit");
+            string output = phone.Run(Phone.InEditor("tap PlayButton", "tap ForwardButton", "tap ForwardButton",
+                "drag EndPointTouchArea 428", "wait 500", "suspend", "wait 3000", "resume", "wait 1000", "show", "quit"));
 
             string show = Phone.LastShow(output);
             Assert.Contains("Video: Paused " + clip + " at 2.0 s", show);
@@ -62,7 +62,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             phone.Clip();
 
-            string output = phone.Run("wait 1000", "tap VideoOverlay", "wait 1000", "suspend", "resume tile", "wait 500", "show", "back");
+            string output = phone.Run(Phone.InEditor("suspend", "resume tile", "wait 500", "show", "back"));
 
             Assert.Contains("page /SelectRecentVideo.xaml", Phone.LastShow(output));
             Assert.EndsWith("> back\napp closed\n", output);
@@ -74,7 +74,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             Samples.Video(phone.CameraRoll("portrait.mp4"), 2, true);
 
-            string output = phone.Run("wait 1000", "tap VideoOverlay", "wait 1000", "show", "rotate LandscapeRight", "show", "rotate LandscapeLeft", "show", "quit");
+            string output = phone.Run(Phone.InEditor("show", "rotate LandscapeRight", "show", "rotate LandscapeLeft", "show", "quit"));
 
             string[] shows = output.Split("> show");
             Assert.Contains("LayoutRoot: turned -90", shows[1]);

@@ -7,8 +7,6 @@ namespace VideoTrimmer.Tests
     /// <summary>The app bar menu, the phone's share task and player, About, feedback and analytics.</summary>
     public class MenuTests
     {
-        private static readonly string[] OpenEditor = { "wait 1000", "tap VideoOverlay", "wait 1000" };
-
         [Fact]
         public void TheMenuOpensAndClosesWithoutLeavingThePage()
         {
@@ -31,7 +29,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             string clip = phone.Clip();
 
-            string output = phone.Run(OpenEditor.Concat(new[] { "tap ButtonGrid", "tap share", "wait 500", "show", "quit" }).ToArray());
+            string output = phone.Run(Phone.InEditor("tap ButtonGrid", "tap share", "wait 500", "show", "quit"));
 
             Assert.Contains("share " + clip, output);
             Assert.Contains("Video: Paused " + clip + " at 0.0 s", Phone.LastShow(output));
@@ -43,7 +41,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             phone.Clip();
 
-            string output = phone.Run(OpenEditor.Concat(new[] { "tap SaveButton", "wait 3000", "tap share", "tap PlayPauseIcon", "show", "quit" }).ToArray());
+            string output = phone.Run(Phone.InEditor("tap SaveButton", "wait 3000", "tap share", "tap PlayPauseIcon", "show", "quit"));
 
             string trimmed = Directory.GetFiles(phone.SavedPictures()).Single();
             Assert.Contains("share " + trimmed, output);
@@ -77,7 +75,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             string clip = phone.Clip();
 
-            phone.Run(new[] { "tap about", "back", "tap feedback" }.Concat(OpenEditor).Concat(new[] { "tap TimelineCanvas", "tap share", "quit" }).ToArray());
+            phone.Run(new[] { "tap about", "back", "tap feedback" }.Concat(Phone.InEditor("tap TimelineCanvas", "tap share", "quit")).ToArray());
 
             string[] log = File.ReadAllLines(Path.Combine(phone.Root, "analytics.log"));
             Assert.Equal(new[]

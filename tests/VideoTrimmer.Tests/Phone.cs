@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace VideoTrimmer.Tests
@@ -64,6 +65,12 @@ namespace VideoTrimmer.Tests
         public string Clip(string name = "clip.mp4", DateTime? written = null)
         {
             return Samples.Video(CameraRoll(name), 10, false, written);
+        }
+
+        /// <summary>Opens the newest video in the editor from the start page (its preview needs its thumbnail first), then the commands.</summary>
+        public static string[] InEditor(params string[] commands)
+        {
+            return new[] { "wait 1000", "tap VideoOverlay", "wait 1000" }.Concat(commands).ToArray();
         }
 
         /// <summary>What the host printed after the last "show" command.</summary>

@@ -7,24 +7,13 @@ namespace VideoTrimmer.Tests
     /// <summary>The editor (MainPage) on a 10 s video with a key frame each second, opened from the start page.</summary>
     public class TrimTests
     {
-        // The start page's preview needs its thumbnail before a tap opens the editor.
-        private static readonly string[] Open = { "wait 1000", "tap VideoOverlay", "wait 1000" };
-
-        private static string[] Then(params string[] commands)
-        {
-            var all = new string[Open.Length + commands.Length];
-            Open.CopyTo(all, 0);
-            commands.CopyTo(all, Open.Length);
-            return all;
-        }
-
         [Fact]
         public void OpeningAVideoShowsItsTimesAndPlaysIt()
         {
             var phone = new Phone();
             string clip = phone.Clip();
 
-            string show = Phone.LastShow(phone.Run(Then("show", "quit")));
+            string show = Phone.LastShow(phone.Run(Phone.InEditor("show", "quit")));
 
             Assert.Contains("page /MainPage.xaml?filePath=" + clip, show);
             Assert.Contains("Video: Playing " + clip, show);
@@ -38,7 +27,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             phone.Clip();
 
-            string output = phone.Run(Then("tap PlayButton", "tap ForwardButton", "tap ForwardButton", "tap ForwardButton", "tap RewindButton", "show",
+            string output = phone.Run(Phone.InEditor("tap PlayButton", "tap ForwardButton", "tap ForwardButton", "tap ForwardButton", "tap RewindButton", "show",
                 "drag EndPointTouchArea 428", "wait 500", "show", "drag StartPointTouchArea 110", "wait 500", "show", "quit"));
 
             string[] shows = output.Split("> show");
@@ -54,7 +43,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             phone.Clip();
 
-            string output = phone.Run(Then("tap PlayButton", "drag EndPointTouchArea 219", "wait 500", "tap PlayButton", "wait 500", "show", "wait 2500", "show", "quit"));
+            string output = phone.Run(Phone.InEditor("tap PlayButton", "drag EndPointTouchArea 219", "wait 500", "tap PlayButton", "wait 500", "show", "wait 2500", "show", "quit"));
 
             string[] shows = output.Split("> show");
             Assert.Contains("Video: Playing", shows[1]);
@@ -70,7 +59,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             phone.Clip();
 
-            string output = phone.Run(Then("tap PlayButton", "tap ForwardButton", "tap ForwardButton", "drag EndPointTouchArea 498", "wait 500",
+            string output = phone.Run(Phone.InEditor("tap PlayButton", "tap ForwardButton", "tap ForwardButton", "drag EndPointTouchArea 498", "wait 500",
                 "tap SaveButton", "wait 3000", "show", "back", "wait 500", "quit"));
 
             string trimmed = Directory.GetFiles(phone.SavedPictures()).Single();
@@ -86,7 +75,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             phone.Clip();
 
-            string output = phone.Run(Then("tap SaveButton", "back", "wait 2000", "show", "quit"));
+            string output = phone.Run(Phone.InEditor("tap SaveButton", "back", "wait 2000", "show", "quit"));
 
             Assert.Empty(Directory.GetFiles(phone.SavedPictures()));
             Assert.DoesNotContain("TrimmedVideoPreview", output);
@@ -103,7 +92,7 @@ namespace VideoTrimmer.Tests
             phone.Clip();
             phone.Settings["PHONE_BATTERY"] = "5";
 
-            string output = phone.Run(Then("tap SaveButton", "wait 2000", "show", "quit"));
+            string output = phone.Run(Phone.InEditor("tap SaveButton", "wait 2000", "show", "quit"));
 
             Assert.Contains("message box: Battery low", output);
             Assert.Contains("SaveButton", Phone.LastShow(output));
@@ -116,7 +105,7 @@ namespace VideoTrimmer.Tests
             var phone = new Phone();
             File.WriteAllText(phone.CameraRoll("notes.mp4"), "not a video");
 
-            string output = phone.Run(Then("wait 1500", "show", "quit"));
+            string output = phone.Run(Phone.InEditor("wait 1500", "show", "quit"));
 
             Assert.Contains("navigated New /ParsingFailureMessageBox.xaml", output);
             Assert.Contains("message box: Can't open video: This video format isn't supported.", output);
