@@ -184,7 +184,8 @@ namespace VideoTrimmer
             {
                 // Empty or reversed, also once start is taken back to its key frame
                 end = Math.Min(end, _duration);
-                if (_path == null || !(end > start) || !(end > _keyFrames[GetKeyFrameIndex(start)]))
+                double from = _path == null ? 0 : _keyFrames[GetKeyFrameIndex(start)];
+                if (_path == null || !(end > start) || !(end > from))
                 {
                     return TrimmingStatus.TrimmingNotPossible;
                 }
@@ -197,7 +198,6 @@ namespace VideoTrimmer
                     return TrimmingStatus.NotEnoughBattery;
                 }
 
-                double from = _keyFrames[GetKeyFrameIndex(start)];
                 string folder = PhoneStandIn.Device.Folder("Pictures", "Saved Pictures");
                 long expectedSize = (long)(new FileInfo(_path).Length * (end - from) / _duration);
                 if (new DriveInfo(folder).AvailableFreeSpace < expectedSize)

@@ -55,8 +55,8 @@ namespace Microsoft.Phone.Controls
         public DataTemplate GroupHeaderTemplate { get { return Get<DataTemplate>(); } set { Set(value); Realize(); } }
         public bool IsGroupingEnabled { get { return Get<bool>(); } set { Set(value); Realize(); } }
 
-        /// <summary>The item or group last scrolled into view.</summary>
-        internal object ScrolledTo { get; private set; }
+        // The item or group last scrolled into view
+        private object _scrolledTo;
 
         internal override IEnumerable<UIElement> VisualChildren
         {
@@ -65,12 +65,12 @@ namespace Microsoft.Phone.Controls
 
         public void ScrollTo(object item)
         {
-            ScrolledTo = item;
+            _scrolledTo = item;
         }
 
         public override string ToString()
         {
-            return ItemsSource == null ? "no items" : ItemsSource.Count + " items, at item " + (ItemsSource.IndexOf(ScrolledTo) + 1);
+            return ItemsSource == null ? "no items" : ItemsSource.Count + " items, at item " + (ItemsSource.IndexOf(_scrolledTo) + 1);
         }
 
         private void Realize()

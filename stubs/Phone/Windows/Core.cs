@@ -63,7 +63,7 @@ namespace System.Windows
             }
         }
 
-        internal virtual void OnChanged(string name)
+        internal void OnChanged(string name)
         {
             Action<string> handler = Changed;
             if (handler != null)

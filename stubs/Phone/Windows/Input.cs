@@ -8,13 +8,11 @@ namespace System.Windows.Input
 {
     public class GestureEventArgs : RoutedEventArgs
     {
-        internal Point Position { get; set; }
-
         public bool Handled { get { return IsHandled; } set { IsHandled = value; } }
 
         public Point GetPosition(UIElement relativeTo)
         {
-            return Position;
+            return new Point();
         }
     }
 

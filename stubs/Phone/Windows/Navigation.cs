@@ -303,7 +303,7 @@ namespace Microsoft.Phone.Controls
             if (page != null)
             {
                 Uri external = new Uri("app://external/");
-                page.NavigatingFrom(new NavigatingCancelEventArgs(external, NavigationMode.New) { });
+                page.NavigatingFrom(new NavigatingCancelEventArgs(external, NavigationMode.New));
                 page.NavigatedFrom(new NavigationEventArgs(external, NavigationMode.New, null));
             }
         }

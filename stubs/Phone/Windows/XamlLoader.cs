@@ -185,7 +185,6 @@ namespace System.Windows
         private static void AddTo(object instance, PropertyInfo property, IEnumerable<XElement> children, Context context)
         {
             object current = property.CanRead ? property.GetValue(instance) : null;
-            context.Ancestors.Add(instance);
             foreach (XElement child in children)
             {
                 object value = Create(child, context);
@@ -204,7 +203,6 @@ namespace System.Windows
                     property.SetValue(instance, value);
                 }
             }
-            context.Ancestors.RemoveAt(context.Ancestors.Count - 1);
         }
 
         private static PropertyInfo ContentProperty(object instance)
