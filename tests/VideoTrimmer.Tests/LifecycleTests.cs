@@ -32,13 +32,17 @@ namespace VideoTrimmer.Tests
         }
 
         [Fact]
-        public void TheUsersPausedMusicResumesWhenTheAppCloses()
+        public void TheUsersMusicThatTheEditorPausedResumesWhenTheAppCloses()
         {
             var phone = new Phone();
-            phone.Settings["PHONE_MUSIC"] = "paused";
-            Assert.EndsWith("> quit\nmusic resumed\napp closed\n", phone.Run("quit"));
+            phone.Clip();
             phone.Settings["PHONE_MUSIC"] = "playing";
-            Assert.DoesNotContain("music", phone.Run("quit"));
+            Assert.DoesNotContain("music", phone.Run("wait 1000", "quit"));
+
+            string output = phone.Run(Phone.InEditor("quit"));
+
+            Assert.Contains("/MainPage.xaml?filePath=" + phone.CameraRoll("clip.mp4") + "\nmusic paused\n", output);
+            Assert.EndsWith("> quit\nmusic resumed\napp closed\n", output);
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 namespace VideoTrimmer.Tests
@@ -6,19 +5,17 @@ namespace VideoTrimmer.Tests
     public class StartTests
     {
         [Fact]
-        public void TheAppStartsAtSelectRecentVideoWithTheCameraRollsVideos()
+        public void TheAppStartsAtSelectRecentVideoPreviewingTheCameraRollsVideo()
         {
             var phone = new Phone();
-            Samples.Video(phone.CameraRoll("old.mp4"), 2, written: new DateTime(2026, 1, 1));
-            Samples.Video(phone.CameraRoll("new.mp4"), 2, written: new DateTime(2026, 2, 1));
+            Samples.Video(phone.CameraRoll("portrait.mp4"), 2, true);
 
-            string output = phone.Run("show", "quit");
+            string output = phone.Run("wait 1000", "show", "quit");
 
             Assert.Contains("page /SelectRecentVideo.xaml", output);
             Assert.Contains("Video1", output);
-            Assert.Contains("Video2", output);
-            Assert.DoesNotContain("Video3", output);
-            Assert.Contains("Video: Playing " + phone.CameraRoll("new.mp4"), output);
+            Assert.DoesNotContain("Video2", output);
+            Assert.Matches("Video: Playing " + phone.CameraRoll("portrait.mp4") + " at .* turned 90", output);
         }
     }
 }

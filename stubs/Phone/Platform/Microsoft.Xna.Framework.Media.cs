@@ -40,6 +40,16 @@ namespace Microsoft.Xna.Framework.Media
             _state = MediaState.Playing;
             Device.Report("music resumed");
         }
+
+        /// <summary>A MediaElement that plays with sound pauses the user's own music, as on the phone.</summary>
+        internal static void PauseForVideo()
+        {
+            if (State == MediaState.Playing)
+            {
+                _state = MediaState.Paused;
+                Device.Report("music paused");
+            }
+        }
     }
 
     public sealed class MediaLibrary

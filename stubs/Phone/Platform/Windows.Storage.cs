@@ -87,12 +87,21 @@ namespace Windows.Storage
             return Task.FromResult(new StorageFile(path));
         }
 
-        /// <summary>A frame from the start of the video as PNG, scaled to fit the mode's size.</summary>
+        /// <summary>
+        /// A frame from the start of the video as PNG, scaled to fit the mode's size. It is made before
+        /// the call returns, as the phone's own store hands a picture's thumbnail at once, so it is in
+        /// place before a MediaElement, which opens on a later turn of the UI queue, opens its media.
+        /// </summary>
         public Task<StorageItemThumbnail> GetThumbnailAsync(ThumbnailMode mode)
         {
-            int size = ThumbnailSize(mode);
-            string path = _path;
-            return Task.Run(() => new StorageItemThumbnail(FirstFrame(path, size)));
+            try
+            {
+                return Task.FromResult(new StorageItemThumbnail(FirstFrame(_path, ThumbnailSize(mode))));
+            }
+            catch (Exception e)
+            {
+                return Task.FromException<StorageItemThumbnail>(e);
+            }
         }
 
         private static int ThumbnailSize(ThumbnailMode mode)

@@ -1,7 +1,8 @@
 /*
  * Stand-in for Silverlight's MediaElement (System.Windows.Controls): nothing is decoded or shown.
  * Opening reads the video's facts with ffprobe; while playing, Position follows the UI queue's
- * clock, and MarkerReached / MediaEnded are raised when it passes a marker / the end.
+ * clock, and MarkerReached / MediaEnded are raised when it passes a marker / the end. Playing
+ * with sound pauses the user's own music.
  */
 using System;
 using System.Globalization;
@@ -79,6 +80,10 @@ namespace System.Windows.Controls
             if (CurrentState == MediaElementState.Playing || CurrentState == MediaElementState.Closed)
             {
                 return;
+            }
+            if (!IsMuted)
+            {
+                Microsoft.Xna.Framework.Media.MediaPlayer.PauseForVideo();
             }
             _playStart = UiQueue.Now;
             _lastCheck = _basePosition;
