@@ -67,7 +67,7 @@ namespace VideoTrimmer.Tests
             return Samples.Video(CameraRoll(name), 10, false, written);
         }
 
-        /// <summary>Opens the newest video in the editor from the start page (its preview needs its thumbnail first), then the commands.</summary>
+        /// <summary>Opens the newest video in the editor from the start page after a second of its preview, then the commands.</summary>
         public static string[] InEditor(params string[] commands)
         {
             return new[] { "wait 1000", "tap VideoOverlay", "wait 1000" }.Concat(commands).ToArray();
