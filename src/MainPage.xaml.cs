@@ -325,7 +325,11 @@ namespace VideoTrimmer
                         Utils.NACLogUserActivityData(App.Current.AsyncAnalytic, "MainPage", "TriggeredFromEditPicker", "FilePath", _filePath);
                     }
                 }
-                catch (Exception ex) { DebugWrite(ex); }
+                catch (Exception ex)
+                {
+                    DebugWrite(ex);
+                    EngineFailed(VideoTrimmerEngine.ParsingStatus.ParsingError);
+                }
             }
             else
             {
@@ -949,8 +953,7 @@ namespace VideoTrimmer
             {
                 _videoState = VideoState.Trimmed;
                 HideTrimmingProgress();
-                // The output path goes as a raw query value without URI escaping.
-                NavigationService.Navigate(new System.Uri("/TrimmedVideoPreview.xaml?filePath=" + _trimmedVideoPath, UriKind.Relative));
+                NavigationService.Navigate(new System.Uri("/TrimmedVideoPreview.xaml?filePath=" + Uri.EscapeDataString(_trimmedVideoPath), UriKind.Relative));
             });
         }
 

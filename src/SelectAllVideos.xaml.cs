@@ -44,8 +44,7 @@ namespace VideoTrimmer
         private void VideoItemControl_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             VideoTrimmer.Components.VideoItem.VideoItemControl SelectedVideoItemControl = sender as VideoTrimmer.Components.VideoItem.VideoItemControl;
-            // The path is appended to the query string unencoded.
-            NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + SelectedVideoItemControl.VideoSource, UriKind.Relative));
+            NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + Uri.EscapeDataString(SelectedVideoItemControl.VideoSource), UriKind.Relative));
         }
     }
 }

@@ -228,8 +228,7 @@ namespace VideoTrimmer
         private void Thumbnail_Tap(object sender, GestureEventArgs e)
         {
             var image = sender as Image;
-            // The path goes into the query string as it stands, without escaping.
-            NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + image.Tag, UriKind.Relative));
+            NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + Uri.EscapeDataString(Convert.ToString(image.Tag)), UriKind.Relative));
         }
 
         private void SetVideoPath(string path)
@@ -278,7 +277,7 @@ namespace VideoTrimmer
         private void VideoItemControl_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             var videoControl = sender as VideoItemControl;
-            NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + videoControl.VideoSource, UriKind.Relative));
+            NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + Uri.EscapeDataString(videoControl.VideoSource), UriKind.Relative));
         }
 
         private void VideoOverlay_Tap(object sender, GestureEventArgs e)
@@ -288,7 +287,7 @@ namespace VideoTrimmer
                 var image = (Image)this.FindName("Image1");
                 if (image != null)
                 {
-                    NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + image.Tag, UriKind.Relative));
+                    NavigationService.Navigate(new Uri("/MainPage.xaml?filePath=" + Uri.EscapeDataString(Convert.ToString(image.Tag)), UriKind.Relative));
                 }
             }
         }

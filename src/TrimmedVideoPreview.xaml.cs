@@ -85,9 +85,11 @@ namespace VideoTrimmer
             {
                 NavigationService.RemoveBackEntry();  
                 // After the removal the stack may be empty, so GoBack runs only if an entry
-                // remains; otherwise the default back handling proceeds.
+                // remains, and the default back handling is cancelled so it does not go back
+                // again; otherwise the default back handling proceeds.
                 if (NavigationService.CanGoBack)
                 {
+                    e.Cancel = true;
                     NavigationService.GoBack();
                 }
             }

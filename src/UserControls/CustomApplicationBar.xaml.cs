@@ -439,9 +439,10 @@ namespace VideoTrimmer.UserControls
         {
             if (IsVisible == false)
             {
+                // Pause any hide animation
+                StoryboardHide.Pause();
+
                 // Animation show
-                StoryboardHide.Begin();
-                // Hide runs first so Show starts from the hidden offset.
                 StoryboardShow.Begin();
 
                 // Set visible

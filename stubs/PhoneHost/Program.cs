@@ -202,13 +202,12 @@ namespace PhoneHost
             element.ReleaseMouseCapture();
         }
 
-        /// <summary>The back key: the page may cancel it or navigate itself; else back, or the app closes.</summary>
+        /// <summary>The back key: the page may cancel it; else back, or the app closes.</summary>
         private static bool Back()
         {
             var args = new CancelEventArgs();
-            int navigations = _frame.NavigationsStarted;
             Page.BackKeyPress(args);
-            if (args.Cancel || _frame.NavigationsStarted != navigations)
+            if (args.Cancel)
             {
                 return true;
             }

@@ -36,7 +36,7 @@ namespace VideoTrimmer.Tests
             Assert.Contains("VideoThumbnail: image 200x150", first);
             Assert.Contains("Video: Playing " + phone.SavedPictures("portrait.mp4") + " at 1.0 s turned 90", first);
             Assert.Contains("Video: Paused", Phone.LastShow(output));
-            Assert.Contains("navigated New /MainPage.xaml?filePath=" + phone.CameraRoll("c11.mp4"), output);
+            Assert.Contains("navigated New /MainPage.xaml?filePath=" + Uri.EscapeDataString(phone.CameraRoll("c11.mp4")), output);
         }
 
         [Fact]
@@ -62,7 +62,7 @@ namespace VideoTrimmer.Tests
             int march = show.IndexOf("\"2026 March\""), april = show.IndexOf("\"2026 April\"");
             Assert.True(0 < january && january < february && february < march && march < april, show);
             Assert.Contains("VideoThumbnail: image 150x200", show.Substring(april));
-            Assert.Contains("navigated New /MainPage.xaml?filePath=" + phone.CameraRoll("c1.mp4"), output);
+            Assert.Contains("navigated New /MainPage.xaml?filePath=" + Uri.EscapeDataString(phone.CameraRoll("c1.mp4")), output);
         }
 
         [Fact]
@@ -80,12 +80,13 @@ namespace VideoTrimmer.Tests
         }
 
         [Fact]
-        public void AnEditLinkToNoFileLeavesTheEditorUnopened()
+        public void AnEditLinkToNoFileShowsTheFailureMessageAndTheAppEnds()
         {
-            string show = Phone.LastShow(new Phone().Launch("?Action=EditVideoContent&FileId=Camera Roll/gone.mp4", "wait 1000", "show", "quit"));
+            string output = new Phone().Launch("?Action=EditVideoContent&FileId=Camera Roll/gone.mp4", "wait 1500", "quit");
 
-            Assert.Contains("page /MainPage.xaml", show);
-            Assert.Contains("Video: no media", show);
+            Assert.Contains("navigated New /ParsingFailureMessageBox.xaml", output);
+            Assert.Contains("message box: Can't open video: The video couldn't be opened. Try again.", output);
+            Assert.EndsWith("app terminated\n", output);
         }
     }
 }

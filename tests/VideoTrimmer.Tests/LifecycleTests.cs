@@ -41,7 +41,7 @@ namespace VideoTrimmer.Tests
 
             string output = phone.Run(Phone.InEditor("quit"));
 
-            Assert.Contains("/MainPage.xaml?filePath=" + phone.CameraRoll("clip.mp4") + "\nmusic paused\n", output);
+            Assert.Contains("/MainPage.xaml?filePath=" + System.Uri.EscapeDataString(phone.CameraRoll("clip.mp4")) + "\nmusic paused\n", output);
             Assert.EndsWith("> quit\nmusic resumed\napp closed\n", output);
         }
 

@@ -15,7 +15,7 @@ namespace VideoTrimmer.Tests
 
             string show = Phone.LastShow(phone.Run(Phone.InEditor("show", "quit")));
 
-            Assert.Contains("page /MainPage.xaml?filePath=" + clip, show);
+            Assert.Contains("page /MainPage.xaml?filePath=" + System.Uri.EscapeDataString(clip), show);
             Assert.Contains("Video: Playing " + clip, show);
             Assert.Contains("EndTime: \"00:10\"", show);
             Assert.DoesNotContain("LoadingVideo", show);
@@ -64,7 +64,7 @@ namespace VideoTrimmer.Tests
 
             string trimmed = Directory.GetFiles(phone.SavedPictures()).Single();
             Assert.InRange(Samples.Duration(trimmed), 3.0, 5.0);
-            Assert.Contains("navigated New /TrimmedVideoPreview.xaml?filePath=" + trimmed, output);
+            Assert.Contains("navigated New /TrimmedVideoPreview.xaml?filePath=" + System.Uri.EscapeDataString(trimmed), output);
             Assert.Contains("VideoDuration: \"00:04\"", Phone.LastShow(output));
             Assert.EndsWith("navigated Back /SelectRecentVideo.xaml\n> wait 500\n> quit\napp closed\n", output);
         }

@@ -232,9 +232,6 @@ namespace Microsoft.Phone.Controls
         /// <summary>How the device is held.</summary>
         internal PageOrientation DeviceOrientation { get; private set; }
 
-        /// <summary>Counts navigations started, so the host can tell whether a handler navigated.</summary>
-        internal int NavigationsStarted { get; private set; }
-
         public UriMapperBase UriMapper { get; set; }
 
         public PageOrientation Orientation
@@ -268,7 +265,6 @@ namespace Microsoft.Phone.Controls
 
         public bool Navigate(Uri source)
         {
-            NavigationsStarted++;
             UiQueue.Post(() => Go(source, NavigationMode.New, null), 0);
             return true;
         }
@@ -279,7 +275,6 @@ namespace Microsoft.Phone.Controls
             {
                 throw new InvalidOperationException("No entry in the back stack.");
             }
-            NavigationsStarted++;
             JournalEntry entry = _backStack[_backStack.Count - 1];
             _backStack.RemoveAt(_backStack.Count - 1);
             UiQueue.Post(() => Go(entry.Source, NavigationMode.Back, entry.Page), 0);
