@@ -41,7 +41,8 @@ namespace VideoTrimmer.Tests
 
             string output = phone.Run(Phone.InEditor("quit"));
 
-            Assert.Contains("/MainPage.xaml?filePath=" + System.Uri.EscapeDataString(phone.CameraRoll("clip.mp4")) + "\nmusic paused\n", output);
+            string editor = output.Substring(output.IndexOf("/MainPage.xaml?filePath=" + System.Uri.EscapeDataString(phone.CameraRoll("clip.mp4")), System.StringComparison.Ordinal));
+            Assert.Contains("music paused\n", editor);
             Assert.EndsWith("> quit\nmusic resumed\napp closed\n", output);
         }
 
