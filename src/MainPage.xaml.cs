@@ -300,7 +300,7 @@ namespace VideoTrimmer
                     if (!string.IsNullOrEmpty(path))
                     {
                         _filePath = path;
-                        InvisibleVideoThumbnail.Source = (ImageSource)Utils.AsyncHelpers.RunSync(
+                        InvisibleVideoThumbnail.Source = Utils.AsyncHelpers.RunSync(
                             () => Utils.GetThumbnailAsync(_filePath, Windows.Storage.FileProperties.ThumbnailMode.SingleItem));
                         // Returning to an existing page restores the saved handle positions. A new
                         // navigation first waits for the thumbnail to load, because its size
@@ -360,7 +360,7 @@ namespace VideoTrimmer
 
                 try
                 {
-                    InvisibleVideoThumbnail.Source = (ImageSource)Utils.AsyncHelpers.RunSync(
+                    InvisibleVideoThumbnail.Source = Utils.AsyncHelpers.RunSync(
                         () => Utils.GetThumbnailAsync(_filePath, Windows.Storage.FileProperties.ThumbnailMode.SingleItem));
                     // In this route the orientation is set after the thumbnail loads. This can
                     // happen after the engine has already started parsing.
@@ -469,7 +469,7 @@ namespace VideoTrimmer
             // before the first key frame clamp to 0. Example: duration 10 s, first frame 0.5 s,
             // width 600 px, 5 s gives 4.5 * 600 / 9.5 = 284.2 px. A zero-length span divides by
             // zero.
-            return Math.Max(0, sec - (double)_frameTime0) * TimeLine.ActualWidth / (double)(_videoDuration - _frameTime0);
+            return Math.Max(0, sec - _frameTime0) * TimeLine.ActualWidth / (_videoDuration - _frameTime0);
         }
 
         /// <summary>
@@ -562,9 +562,9 @@ namespace VideoTrimmer
         private void ReadState()
         {
             _videoStartPoint = (double)State["videoStartPoint"];
-            VideoStartHandlePosition.Width = (double)_videoStartPoint;
+            VideoStartHandlePosition.Width = _videoStartPoint;
             _videoEndPoint = (double)State["videoEndPoint"];
-            VideoClipLength.Width = (double)_videoEndPoint;
+            VideoClipLength.Width = _videoEndPoint;
             _currentPlaybackPosition = (double)State["currentPlaybackPosition"];
         }
 
@@ -828,8 +828,7 @@ namespace VideoTrimmer
                 {
                     DebugWrite(ex);
                     // Any exception while trimming is reported to the user as a general error.
-                    VideoTrimmerEngine.TrimmingStatus status = VideoTrimmerEngine.TrimmingStatus.TrimmingError;
-                    TrimmingFailed(status);
+                    TrimmingFailed(VideoTrimmerEngine.TrimmingStatus.TrimmingError);
                 }
             };
             trimThread.RunWorkerAsync();
@@ -1781,7 +1780,7 @@ namespace VideoTrimmer
 
         private void RewindButton_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
-            if (RewindButtonIcon.Source.Equals((_rewindIcon)))
+            if (RewindButtonIcon.Source.Equals(_rewindIcon))
             {
                 RewindButtonIcon.Source = _rewindIconPressed;
             }
@@ -1789,7 +1788,7 @@ namespace VideoTrimmer
 
         private void RewindButton_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
-            if (RewindButtonIcon.Source.Equals((_rewindIconPressed)))
+            if (RewindButtonIcon.Source.Equals(_rewindIconPressed))
             {
                 RewindButtonIcon.Source = _rewindIcon;
             }
@@ -1797,7 +1796,7 @@ namespace VideoTrimmer
 
         private void ForwardButton_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
-            if (ForwardButtonIcon.Source.Equals((_forwardIcon)))
+            if (ForwardButtonIcon.Source.Equals(_forwardIcon))
             {
                 ForwardButtonIcon.Source = _forwardIconPressed;
             }
@@ -1805,7 +1804,7 @@ namespace VideoTrimmer
 
         private void ForwardButton_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
-            if (ForwardButtonIcon.Source.Equals((_forwardIconPressed)))
+            if (ForwardButtonIcon.Source.Equals(_forwardIconPressed))
             {
                 ForwardButtonIcon.Source = _forwardIcon;
             }
@@ -1813,7 +1812,7 @@ namespace VideoTrimmer
 
         private void SaveButton_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
-            if (SaveButtonIcon.Source.Equals((_saveIcon)))
+            if (SaveButtonIcon.Source.Equals(_saveIcon))
             {
                 SaveButtonIcon.Source = _saveIconPressed;
             }
@@ -1821,7 +1820,7 @@ namespace VideoTrimmer
 
         private void SaveButton_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
-            if (SaveButtonIcon.Source.Equals((_saveIconPressed)))
+            if (SaveButtonIcon.Source.Equals(_saveIconPressed))
             {
                 SaveButtonIcon.Source = _saveIcon;
             }

@@ -27,7 +27,7 @@ namespace VideoTrimmer
 
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            App app = App.Current as App;
+            App app = App.Current;
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 // Runs before any navigation, so the message is shown even when there is no back

@@ -53,7 +53,7 @@ namespace VideoTrimmer
 
             _videoTimer.Interval = TimeSpan.FromSeconds(_VIDEO_PREVIEW_AUTOPAUSE_INTERVAL);
 
-            Loaded += new RoutedEventHandler(MainPage_Loaded);
+            Loaded += new RoutedEventHandler(SelectRecentVideo_Loaded);
         }
 
         /// <summary>
@@ -68,9 +68,9 @@ namespace VideoTrimmer
         /// <summary>
         /// Called when the page is loaded
         /// </summary>
-        private void MainPage_Loaded(object sender, RoutedEventArgs e)
+        private void SelectRecentVideo_Loaded(object sender, RoutedEventArgs e)
         {
-            (App.Current).StartNACAnalytic(true);
+            App.Current.StartNACAnalytic(true);
         }
         #endregion
 
@@ -159,7 +159,7 @@ namespace VideoTrimmer
         {
             // The ordering is deferred, so every Count and ElementAt call below sorts the list
             // again.
-            _sortedVideos = _videos.OrderByDescending(StorageFile => StorageFile.DateCreated);
+            _sortedVideos = _videos.OrderByDescending(video => video.DateCreated);
 
             // Shows min(count, 13) slots, for example 5 videos shows slots 0 to 4 and leaves the
             // rest collapsed.
@@ -217,10 +217,10 @@ namespace VideoTrimmer
             }
             else
             {
-                var image = (VideoItemControl)this.FindName("Video" + (index + 1));
-                if (image != null)
+                var videoItem = (VideoItemControl)this.FindName("Video" + (index + 1));
+                if (videoItem != null)
                 {
-                    image.VideoSource = _sortedVideos.ElementAt(index).Path;
+                    videoItem.VideoSource = _sortedVideos.ElementAt(index).Path;
                 }
             }
         }
