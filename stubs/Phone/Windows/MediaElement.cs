@@ -2,7 +2,8 @@
  * Stand-in for Silverlight's MediaElement (System.Windows.Controls): nothing is decoded or shown.
  * Opening reads the video's facts with ffprobe; while playing, Position follows the UI queue's
  * clock, and MarkerReached / MediaEnded are raised when it passes a marker / the end. Playing
- * with sound pauses the user's own music.
+ * with sound pauses the user's own music. As on the phone, media set on an element that is not in
+ * the page the frame shows is not opened.
  */
 using System;
 using System.Globalization;
@@ -75,6 +76,19 @@ namespace System.Windows.Controls
             get { return NaturalDuration.HasTimeSpan ? NaturalDuration.TimeSpan.TotalSeconds : 0; }
         }
 
+        private bool InShownPage
+        {
+            get
+            {
+                UIElement element = this;
+                while (element != null && element != Microsoft.Phone.Controls.PhoneApplicationFrame.Current)
+                {
+                    element = element.VisualParent;
+                }
+                return element != null;
+            }
+        }
+
         public void Play()
         {
             if (CurrentState == MediaElementState.Playing || CurrentState == MediaElementState.Closed)
@@ -123,7 +137,7 @@ namespace System.Windows.Controls
             Uri source = Source;
             UiQueue.Post(() =>
             {
-                if (generation != _generation)
+                if (generation != _generation || !InShownPage)
                 {
                     return;
                 }
